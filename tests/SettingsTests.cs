@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Windows.Forms;
 using Xunit;
 
 namespace piTrainer.Tests
@@ -17,12 +18,14 @@ namespace piTrainer.Tests
         public void FormRoundTripIsSavedAndLoaded()
         {
             GlobalSettings l_Settings = new GlobalSettings(m_sStartPath);
-            l_Settings.m_alSettings["txtSendInerval"] = "25";
             l_Settings.m_alUsers.Add(new ed2user("user1", "111", true, "/tmp/in1\\", "/tmp/out1\\"));
             l_Settings.m_alUsers.Add(new ed2user("user2", "222", false, " /tmp/in2 ", "/tmp/out2"));
 
             frmSettings l_frmSettings = new frmSettings();
             l_Settings.SetSetttingsToForm(ref l_frmSettings);
+            Control l_txtSendInerval = l_frmSettings.Controls["txtSendInerval"];
+            Assert.Equal("10", l_txtSendInerval.Text);
+            l_txtSendInerval.Text = "25";
             l_frmSettings.gridUsers[2, 0].Value = "user2new";
             l_frmSettings.gridUsers[2, 2].Value = true;
             l_Settings.GetSetttingsFromForm(l_frmSettings);
