@@ -5,9 +5,21 @@ using Xunit;
 
 // Тесты делят одну стартовую папку (ED_DATA.db, Exchange\)
 [assembly: Xunit.v3.Parallelization(Mode = Xunit.Sdk.ParallelMode.None)]
+[assembly: AssemblyFixture(typeof(piTrainer.Tests.TimerWarmup))]
 
 namespace piTrainer.Tests
 {
+    // После тестов раннер xunit ставит в пул потоков задачу с Task.Delay. Если таймеры Mono
+    // впервые запускаются при выходе процесса, Mono падает (SIGABRT, код 134), поэтому они
+    // запускаются до тестов.
+    public class TimerWarmup
+    {
+        public TimerWarmup()
+        {
+            System.Threading.Tasks.Task.Delay(1).Wait();
+        }
+    }
+
     public class StartTests
     {
         // Одно значение из ED_DATA.db стартовой папки; значения передаются параметрами @p0, @p1...
