@@ -231,7 +231,8 @@ namespace piTrainer
 
 
         /// <summary>
-        /// The count is left unchanged when no row matches, so the caller's value is kept.
+        /// The count is left unchanged when no row matches or its column is NULL, so the caller's
+        /// value is kept.
         /// </summary>
         public void GetRequestMSGCnt(int niMsgNumb, ref int nMSgCnt)
         {
@@ -248,7 +249,7 @@ namespace piTrainer
 
             if (lsMsgType != null && lsMsgType.Read())
             {
-                if (lsMsgType[0] != null)
+                if (!(lsMsgType[0] is DBNull))
                     nMSgCnt = Convert.ToInt32(lsMsgType[0]);
             }
 
@@ -272,18 +273,24 @@ namespace piTrainer
                 n_txtQuery
                 + "SELECT last_insert_rowid();";
             
-            SQLiteDataReader lsMsgType = i_sql_cmd.ExecuteReader();
+            SQLiteDataReader lsMsgType = null;
+            try
+            {
+                lsMsgType = i_sql_cmd.ExecuteReader();
 
-            lsMsgType.Read();
+                lsMsgType.Read();
             
-            // A rowid above Int32.MaxValue makes Convert.ToInt32 throw OverflowException.
-            int li_MaxID = Convert.ToInt32(lsMsgType[0]);
+                // A rowid above Int32.MaxValue makes Convert.ToInt32 throw OverflowException; the
+                // reader and connection are closed either way.
+                return Convert.ToInt32(lsMsgType[0]);
+            }
+            finally
+            {
+                if (lsMsgType != null)
+                    lsMsgType.Close();
             
-            lsMsgType.Close();
-            
-            i_sql_con.Close();
-            
-            return li_MaxID;
+                i_sql_con.Close();
+            }
         }
 
         public int GetRequestDocCnt(int niMsgNumb)
@@ -347,8 +354,14 @@ namespace piTrainer
                 i_sql_con.Open();
                 i_sql_cmd = i_sql_con.CreateCommand();
                 i_sql_cmd.CommandText = niSQL;
-                i_sql_cmd.ExecuteNonQuery();
-                i_sql_con.Close();
+                try
+                {
+                    i_sql_cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    i_sql_con.Close();
+                }
             }
             
         }

@@ -134,8 +134,8 @@ namespace piTrainer
                 x_doc.SelectSingleNode("//*[local-name()='InitialEnvelopeID']").InnerText = i_sEnvelopeID;
             }
             x_doc.SelectSingleNode("//*[local-name()='ReceiverInformation']").InnerText = "smtp://eps.customs.ru/" + i_sUser;
-            // This is the local clock time written with a fixed +00:00 suffix.
-            x_doc.SelectSingleNode("//*[local-name()='PreparationDateTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00";
+            // UTC clock time, so the fixed +00:00 suffix is true.
+            x_doc.SelectSingleNode("//*[local-name()='PreparationDateTime']").InnerText = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00";
             x_doc.SelectSingleNode("//*[local-name()='ParticipantID']").InnerText = i_sUserID;
             if (x_doc.SelectSingleNode("//*[local-name()='ProccessID']") != null)
             {
@@ -156,7 +156,7 @@ namespace piTrainer
                 case "CMN.00002":
                     x_doc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = i_sNewDocumentID;
                     x_doc.SelectSingleNode("//*[local-name()='RefDocumentID']").InnerText = i_sDocumentID;
-                    x_doc.SelectSingleNode("//*[local-name()='Response']").SelectSingleNode("//*[local-name()='RefDocumentID']").InnerText = i_sDocumentID;
+                    x_doc.SelectSingleNode("//*[local-name()='Response']").SelectSingleNode(".//*[local-name()='RefDocumentID']").InnerText = i_sDocumentID;
                     break;
                 case "CMN.12002":
                     Random rnd = new Random();

@@ -80,6 +80,22 @@ namespace piTrainer.Tests
         }
 
         [Fact]
+        public void RefDocumentIDInsideResponseIsSetWhenAnotherComesFirst()
+        {
+            File.WriteAllText(m_sIn + "request.XML", Request("CMN.12001", "ENV-1", "DOC-1"));
+            File.WriteAllText(m_sIn + "template.XML", "<?xml version=\"1.0\" encoding=\"utf-8\"?><Envelope><EnvelopeID/><ReceiverInformation/>"
+                + "<PreparationDateTime/><ParticipantID/><CustomsCode/><RefDocumentID/><Response><DocumentID/><RefDocumentID/></Response></Envelope>");
+            clsEdMessage l_EdMSG = new clsEdMessage(ref m_frmMain.m_sGSettings);
+            Assert.True(l_EdMSG.LoadEdMessageFromFile(m_sIn + "request.XML"));
+
+            l_EdMSG.XMLPrepareHeaderBodyAndSave(m_sIn + "template.XML", m_sOut + "reply.XML", "CMN.00002", 1);
+
+            XmlDocument l_Doc = new XmlDocument();
+            l_Doc.Load(m_sOut + "reply.XML");
+            Assert.Equal("DOC-1", l_Doc.SelectSingleNode("//*[local-name()='Response']/*[local-name()='RefDocumentID']").InnerText);
+        }
+
+        [Fact]
         public void ReceiptIsDeletedOtherAndUnreadableFilesStay()
         {
             File.WriteAllText(m_sIn + "receipt.XML", Request("CMN.00004", Guid.NewGuid().ToString(), "D1"));

@@ -67,6 +67,11 @@ namespace piTrainer.Tests
                 int l_iReqCnt = 7;
                 l_DB.GetRequestMSGCnt(-1, ref l_iReqCnt);
                 Assert.Equal(7, l_iReqCnt);
+                // Счётчик NULL в строке процедуры тоже оставляет значение вызывающего
+                l_DB.ExecuteUpdateQuery("DELETE FROM ED_PROCEDURES WHERE PROC_PROCEDUREID = 'PROC-NULL-TEST'");
+                int l_iNullID = l_DB.ExecuteInsertQuery("INSERT INTO ED_PROCEDURES (PROC_PROCEDUREID, PROC_REQUESTDOC_CNT) values ('PROC-NULL-TEST', NULL); ");
+                l_DB.GetRequestMSGCnt(l_iNullID, ref l_iReqCnt);
+                Assert.Equal(7, l_iReqCnt);
                 Assert.Equal(0, l_DB.GetRequestDocCnt(-1));
 
                 string l_sXMLFName = "a", l_sDocId = "b", l_sContId = "c";
