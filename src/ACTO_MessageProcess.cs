@@ -15,7 +15,7 @@ namespace piTrainer
     	private string  m_sAppPathLog;
 	    private StreamWriter  m_iLogFile;
         private int m_iCurrentUser;
-        private long m_sMessageCnt;
+        private long m_iMessageCnt;
         public Timer m_Timer = new Timer();
         private long m_iMSgCheckCount;
     	
@@ -42,7 +42,7 @@ namespace piTrainer
 
 	        iclsDataBase = nclsDB;
             
-            m_sMessageCnt = m_iMSgCheckCount = 0;
+            m_iMessageCnt = m_iMSgCheckCount = 0;
             iflUSDCost = iflEUROCost = 0;
         }
     	
@@ -62,8 +62,8 @@ namespace piTrainer
 	
 	    private string GetNewNumb()
 	    {
-		    m_sMessageCnt++;
-		    return m_sMessageCnt.ToString();
+		    m_iMessageCnt++;
+		    return m_iMessageCnt.ToString();
 	    }
 
 	    private static string EscapeSql(string nsValue)
@@ -215,7 +215,7 @@ namespace piTrainer
 								                            , DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 	    	int iLogMsgID = iclsDataBase.ExecuteInsertQuery(SQLlogCMD2);
 
-	    	string ntPProcUserExed = CopyXMLFile(iEdMSG.i_sUser, iEdMSG.i_sNewProcedure, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + "-001.XML", iXMLfName);
+	    	string iNewFName = CopyXMLFile(iEdMSG.i_sUser, iEdMSG.i_sNewProcedure, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + "-001.XML", iXMLfName);
 				
 			    				
 		    string iSQLlog = "INSERT INTO  ED_MESSAGES ("
@@ -233,7 +233,7 @@ namespace piTrainer
 						                            , DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
 						                            , EscapeSql(iEdMSG.i_sMsgType)
 						                            , true
-						                            , EscapeSql(ntPProcUserExed));
+						                            , EscapeSql(iNewFName));
 						
             iclsDataBase.ExecuteInsertQuery(SQLlogCMD);
 		

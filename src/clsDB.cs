@@ -192,15 +192,15 @@ namespace piTrainer
                 + EscapeSqlValue(nsProcedure)
                 + "'";
 
-            SQLiteDataReader lsMsgType = i_sql_cmd.ExecuteReader();
+            SQLiteDataReader lsRdr = i_sql_cmd.ExecuteReader();
 
-            if (lsMsgType != null && lsMsgType.Read())
+            if (lsRdr != null && lsRdr.Read())
             {
-                nsMeType = lsMsgType[0].ToString();
-                niMsgNumb = Convert.ToInt32(lsMsgType[1]);
+                nsMeType = lsRdr[0].ToString();
+                niMsgNumb = Convert.ToInt32(lsRdr[1]);
             }
 
-            lsMsgType.Close();
+            lsRdr.Close();
             
             i_sql_con.Close();
         }
@@ -217,14 +217,14 @@ namespace piTrainer
             
             i_sql_cmd.CommandText = i_SQL_MSG_GETMAINID + "'" + EscapeSqlValue(nsProcedure) + "'";
             
-            SQLiteDataReader lsMsgType = i_sql_cmd.ExecuteReader();
+            SQLiteDataReader lsRdr = i_sql_cmd.ExecuteReader();
             
-            if (lsMsgType != null && lsMsgType.Read())
+            if (lsRdr != null && lsRdr.Read())
             {
-                niMsgNumb = Convert.ToInt32(lsMsgType[0]);
+                niMsgNumb = Convert.ToInt32(lsRdr[0]);
             }
             
-            lsMsgType.Close();
+            lsRdr.Close();
             
             i_sql_con.Close();
         }
@@ -245,15 +245,15 @@ namespace piTrainer
             // Integer ids are appended unquoted; their text never contains a quote.
             i_sql_cmd.CommandText = i_SQL_PROC_GETREQ_CNT + niMsgNumb.ToString();
 
-            SQLiteDataReader lsMsgType = i_sql_cmd.ExecuteReader();
+            SQLiteDataReader lsRdr = i_sql_cmd.ExecuteReader();
 
-            if (lsMsgType != null && lsMsgType.Read())
+            if (lsRdr != null && lsRdr.Read())
             {
-                if (!(lsMsgType[0] is DBNull))
-                    nMSgCnt = Convert.ToInt32(lsMsgType[0]);
+                if (!(lsRdr[0] is DBNull))
+                    nMSgCnt = Convert.ToInt32(lsRdr[0]);
             }
 
-            lsMsgType.Close();
+            lsRdr.Close();
 
             i_sql_con.Close();
         }
@@ -273,21 +273,21 @@ namespace piTrainer
                 n_txtQuery
                 + "SELECT last_insert_rowid();";
             
-            SQLiteDataReader lsMsgType = null;
+            SQLiteDataReader lsRdr = null;
             try
             {
-                lsMsgType = i_sql_cmd.ExecuteReader();
+                lsRdr = i_sql_cmd.ExecuteReader();
 
-                lsMsgType.Read();
+                lsRdr.Read();
             
                 // A rowid above Int32.MaxValue makes Convert.ToInt32 throw OverflowException; the
                 // reader and connection are closed either way.
-                return Convert.ToInt32(lsMsgType[0]);
+                return Convert.ToInt32(lsRdr[0]);
             }
             finally
             {
-                if (lsMsgType != null)
-                    lsMsgType.Close();
+                if (lsRdr != null)
+                    lsRdr.Close();
             
                 i_sql_con.Close();
             }
@@ -307,24 +307,24 @@ namespace piTrainer
             
             i_sql_cmd.CommandText = lsSQL;
             
-            SQLiteDataReader lsMsgType = i_sql_cmd.ExecuteReader();
+            SQLiteDataReader lsRdr = i_sql_cmd.ExecuteReader();
 
             // COUNT(*) always returns exactly one row, so Read is not checked here.
-            lsMsgType.Read();
+            lsRdr.Read();
             
-            int li_MaxID = Convert.ToInt32(lsMsgType[0]);
+            int li_DocCnt = Convert.ToInt32(lsRdr[0]);
             
-            lsMsgType.Close();
+            lsRdr.Close();
             
             i_sql_con.Close();
-            return li_MaxID;
+            return li_DocCnt;
         }
 
         /// <summary>
         /// PROC_IS_WAITEMSG is written as given; only 1 matches the waiting-procedure query, which
         /// reads these PROC_WAITEMSG_* columns back.
         /// </summary>
-        public void UpdateProc_WriteWaiteMsg(int niMsgId, int nbMSGStatus, string niMSGType, int niMsgCnt, string nsEnvelopeId, string nsDocumentID )
+        public void UpdateProc_WriteWaiteMsg(int niMsgId, int nbMSGStatus, string nsMSGType, int niMsgCnt, string nsEnvelopeId, string nsDocumentID )
         {
             string lsSQL;
             lsSQL =
@@ -332,7 +332,7 @@ namespace piTrainer
                 + " PROC_IS_WAITEMSG=" 
                 + nbMSGStatus.ToString()
                 + ",  PROC_WAITEMSG_TYPE='"
-                + EscapeSqlValue(niMSGType) 
+                + EscapeSqlValue(nsMSGType) 
                 + "', PROC_WAITEMSG_CNT="
                 + niMsgCnt.ToString()
                 + ", PROC_WAITEMSG_INITEVELOPE='"
@@ -344,16 +344,16 @@ namespace piTrainer
             ExecuteUpdateQuery(lsSQL);
         }
 
-        public void ExecuteUpdateQuery(String niSQL)
+        public void ExecuteUpdateQuery(String nsSQL)
         {
             // Text of five characters or fewer is skipped without running; a null argument throws
             // here.
-            if (niSQL.Length > 5)
+            if (nsSQL.Length > 5)
             {
                 SetConnection();
                 i_sql_con.Open();
                 i_sql_cmd = i_sql_con.CreateCommand();
-                i_sql_cmd.CommandText = niSQL;
+                i_sql_cmd.CommandText = nsSQL;
                 try
                 {
                     i_sql_cmd.ExecuteNonQuery();
