@@ -144,9 +144,7 @@ namespace piTrainer
 
             i_sql_cmd = i_sql_con.CreateCommand();
             
-            String lsSQL = i_SQL_MAINGRID;
-            
-            i_DB = new SQLiteDataAdapter(lsSQL, i_sql_con);
+            i_DB = new SQLiteDataAdapter(i_SQL_MAINGRID, i_sql_con);
 
             // Reset drops the previous tables, so Fill creates a new first table instead of
             // merging rows into the old one.
@@ -301,11 +299,9 @@ namespace piTrainer
             
             i_sql_cmd = i_sql_con.CreateCommand();
 
-            String lsSQL =
+            i_sql_cmd.CommandText =
                 i_SQL_MSG_REGQUESTDOC_ANSWERCNT
                 + niMsgNumb.ToString();
-            
-            i_sql_cmd.CommandText = lsSQL;
             
             SQLiteDataReader lsRdr = i_sql_cmd.ExecuteReader();
 
