@@ -162,11 +162,11 @@ namespace piTrainer
             SetSettingsToControl(n_iSettings);
             int rowsInGrid;
 
-            SourceGrid2.DataModels.EditorTextBoxButton f = new SourceGrid2.DataModels.EditorTextBoxButton(typeof(string));
-            f.AttachEditorControl(n_iSettings.gridUsers.ScrollablePanel);
+            SourceGrid2.DataModels.EditorTextBoxButton folderEditor = new SourceGrid2.DataModels.EditorTextBoxButton(typeof(string));
+            folderEditor.AttachEditorControl(n_iSettings.gridUsers.ScrollablePanel);
             // One editor instance is shared by the folder columns of every row, and its button
             // opens the form's folder handler.
-            f.GetEditorTextBoxTypedButton(n_iSettings.gridUsers).DialogOpen += new EventHandler( n_iSettings.CellButtonGrid_Click);
+            folderEditor.GetEditorTextBoxTypedButton(n_iSettings.gridUsers).DialogOpen += new EventHandler( n_iSettings.CellButtonGrid_Click);
 
             for (int i = 0; i < m_alUsers.Count; i++)
             {
@@ -180,8 +180,8 @@ namespace piTrainer
                 n_iSettings.gridUsers[rowsInGrid, 3] = new SourceGrid2.Cells.Real.Cell(((ed2user)m_alUsers[i]).m_sInFolder, typeof(string));
                 n_iSettings.gridUsers[rowsInGrid, 4] = new SourceGrid2.Cells.Real.Cell(((ed2user)m_alUsers[i]).m_sOutFolder, typeof(string));
 
-                n_iSettings.gridUsers[rowsInGrid, 3].DataModel = f;
-                n_iSettings.gridUsers[rowsInGrid, 4].DataModel = f;
+                n_iSettings.gridUsers[rowsInGrid, 3].DataModel = folderEditor;
+                n_iSettings.gridUsers[rowsInGrid, 4].DataModel = folderEditor;
             }
 
         }

@@ -213,11 +213,11 @@ namespace piTrainer
             {
                 return false;
             }
-            XmlDocument docH = new XmlDocument();
-            docH.Load(Application.StartupPath + "\\Template\\" + isFormat + "\\" + isF_BodyNameSpace);
-            for (int i = 0; i < docH.ChildNodes[1].ChildNodes.Count; i++)
+            XmlDocument docB = new XmlDocument();
+            docB.Load(Application.StartupPath + "\\Template\\" + isFormat + "\\" + isF_BodyNameSpace);
+            for (int i = 0; i < docB.ChildNodes[1].ChildNodes.Count; i++)
             {
-                nXmlNSMng.AddNamespace(docH.ChildNodes[1].ChildNodes[i].Name, docH.ChildNodes[1].ChildNodes[i].InnerText);
+                nXmlNSMng.AddNamespace(docB.ChildNodes[1].ChildNodes[i].Name, docB.ChildNodes[1].ChildNodes[i].InnerText);
             }
 
             return true;
